@@ -159,6 +159,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
             if (!CheckIfListIsFull())
             {
                 m_actions.Add(action);
+                InvalidateHash();
                 return;
             }
 

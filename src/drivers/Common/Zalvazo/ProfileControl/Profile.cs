@@ -22,6 +22,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
             {
                 m_programmableSections[i] = new ProgrammableSection();
             }
+            InvalidateHash();
         }
 
         public string Name { get; set; }
