@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Xunit;
 using Zalvazo.ProfileControl.StoredProfiles;
 using Action = Zalvazo.ProfileControl.StoredProfiles.Action;
