@@ -1,6 +1,5 @@
 // Stand-in for the SaiNode profile document library, which can't be had here:
 // a tree node with a tag and ordered children, with only the members that the library calls.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -12,6 +11,7 @@ namespace SaiNode
     public class Base : IEnumerable<Base>
     {
         private List<Base> m_children = new List<Base>();
+        private string m_tag;
 
         /// <summary>
         /// Constructor
@@ -19,13 +19,8 @@ namespace SaiNode
         /// <param name="tag">The tag that names the kind of node.</param>
         public Base(string tag)
         {
-            Tag = tag;
+            m_tag = tag;
         }
-
-        /// <summary>
-        /// The tag that names the kind of node.
-        /// </summary>
-        public string Tag { get; private set; }
 
         /// <summary>
         /// The number of children.
@@ -56,7 +51,7 @@ namespace SaiNode
         /// </summary>
         public Base FindChild(string tag)
         {
-            return m_children.Find(child => child.Tag == tag);
+            return m_children.Find(child => child.m_tag == tag);
         }
 
         /// <summary>
