@@ -58,6 +58,10 @@ namespace Zalvazo.StoredProfilesv2.Tests
             Assert.Equal(Packet(Op.SetProgrammableSectionFlags, 1, 1), packets[13]);
             Assert.Equal(Packet(Op.SetCommandMapping, 2, ProgrammableSection.UNASSIGNED), packets[14]);
 
+            profile.RemoveCommand(fire.Id);
+            packets = new ProfileDeviceInterface().BuildProfileProgramming(profile);
+            Assert.Equal(Packet(Op.SetCommandMapping, 1, ProgrammableSection.UNASSIGNED), packets[6]);
+
             Assert.Throws<NullReferenceException>(() => new ProfileDeviceInterface().BuildProfileProgramming(null));
         }
 
@@ -104,6 +108,10 @@ namespace Zalvazo.StoredProfilesv2.Tests
             string longName = new string('x', ProfileStrings.MaxNameLength) + "tail";
             ProfileStrings.SetString(buffer, 3, longName);
             Assert.Equal(longName.Substring(0, ProfileStrings.MaxNameLength), ProfileStrings.GetString(buffer, 3));
+            ProfileStrings.SetString(buffer, 3, "Game");
+            Assert.Equal("Game", ProfileStrings.GetString(buffer, 3));
+            ProfileStrings.SetString(buffer, 3, string.Empty);
+            Assert.Equal(string.Empty, ProfileStrings.GetString(buffer, 3));
         }
     }
 }

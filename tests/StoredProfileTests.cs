@@ -66,6 +66,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
             Assert.Same(down, enter[0]);
             Assert.Equal(1, enter.IndexOf(up));
             Assert.True(enter.Contains(up));
+            Assert.True(enter.Contains(Key(0x07, 0x04, 0)));
             Assert.True(enter.Remove(up));
             Assert.True(command.IsSimpleCommand);
             enter.RemoveAt(0);
@@ -88,6 +89,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
                 block.Add(Key(0x07, (UInt16)i, 1));
             }
             Assert.Throws<OutOfMemoryException>(() => block.Add(Key(0x07, 0x20, 1)));
+            Assert.Throws<OutOfMemoryException>(() => block[0] = Key(0x07, 0x20, 1));
             Assert.Throws<IndexOutOfRangeException>(() => new ActionBlock(ActionBlock.Type.Hold).Insert(ActionBlock.MaximumActions, Key(0x07, 0x20, 1)));
         }
 
@@ -108,12 +110,27 @@ namespace Zalvazo.StoredProfilesv2.Tests
             Profile profile = new Profile(1);
             profile.AddCommand(command);
             Assert.Equal(256UL, profile.Hash);
+
+            enter[0] = down;
+            Assert.Equal(1088UL, enter.Hash);
+            command.SetActionBlock(new ActionBlock(ActionBlock.Type.Enter));
+            Assert.Equal(0UL, command.Hash);
+            Command two = new Command(new Guid("00000000-0000-0000-0000-000000000001"), "Two");
+            two.GetActionBlock(ActionBlock.Type.Enter).Add(down);
+            profile.AddCommand(two);
+            Assert.Equal(52UL, profile.Hash);
+            profile.RemoveCommand(two.Id);
+            Assert.Equal(0UL, profile.Hash);
+            profile.AddCommand(two);
+            Assert.Equal(52UL, profile.Hash);
+            profile.ClearCommands();
+            Assert.Equal(0UL, profile.Hash);
         }
 
         [Fact]
         public void CompleteCommandReleasesUnpairedKeyDowns()
         {
-            Command command = new Command(Guid.NewGuid(), "Combo");
+            Command command = new Command(Guid.Empty, "Combo");
             ActionBlock enter = command.GetActionBlock(ActionBlock.Type.Enter);
             ActionBlock hold = command.GetActionBlock(ActionBlock.Type.Hold);
             ActionBlock exit = command.GetActionBlock(ActionBlock.Type.Exit);
@@ -122,8 +139,11 @@ namespace Zalvazo.StoredProfilesv2.Tests
             hold.Add(Key(0x07, 0x04, 1));
             exit.Add(Key(0x07, 0x05, 1));
             exit.Add(Key(0x07, 0x05, 0));
+            UInt64 hash = command.Hash;
 
             command.CompleteCommand();
+
+            Assert.NotEqual(hash, command.Hash);
 
             Assert.Equal(2, enter.Count);
             Assert.True(hold[1] == Key(0x07, 0x04, 0));

@@ -91,12 +91,12 @@ namespace Zalvazo.ProfileControl.StoredProfiles
 
         public override bool Equals(object obj)
         {
-            return base.Equals(obj);
+            return this == (obj as Action);
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Hash.GetHashCode();
         }
 
         private void SetDefaults()

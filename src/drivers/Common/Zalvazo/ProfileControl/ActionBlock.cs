@@ -147,7 +147,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
             }
             set
             {
-                m_actions.Insert(index, value);
+                Insert(index, value);
             }
         }
         /// <summary>

@@ -49,6 +49,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         public void SetActionBlock(ActionBlock actionBlock)
         {
             m_blocks[actionBlock.BlockId] = actionBlock;
+            InvalidateHash();
         }
         /// <summary>
         /// Users can create a command with this name.
@@ -130,6 +131,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
             {
                 m_blocks[ActionBlock.Type.Exit].Add(new Action(key.EndPoint, key.Page, key.Usage, 0, 0));
             }
+            InvalidateHash();
         }
 
         /// <summary>

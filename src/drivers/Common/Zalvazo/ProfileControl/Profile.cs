@@ -66,6 +66,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
                     return m_hash;
                 if (m_commands == null)
                     return 0;
+                m_hash = 0;
                 Guid uuid = this.Id;
                 foreach (byte i in uuid.ToByteArray())
                 {
@@ -75,7 +76,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
                 {
                     if (m_commands[i] == null)
                         break;
-                    m_hash &= m_commands[i].Hash;
+                    m_hash += m_commands[i].Hash;
                 }
                 return m_hash;
             }
@@ -124,6 +125,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
             }
 
             m_commands.Add(command);
+            InvalidateHash();
         }
 
         public void RemoveCommand(Guid id)
@@ -138,11 +140,13 @@ namespace Zalvazo.ProfileControl.StoredProfiles
             }
             if (command != null)
                 m_commands.Remove(command);
+            InvalidateHash();
         }
 
         public void ClearCommands()
         {
             m_commands.Clear();
+            InvalidateHash();
         }
 
         public void SetProgrammableSectionFlag(int id, ProgrammableSection.Flags flags)

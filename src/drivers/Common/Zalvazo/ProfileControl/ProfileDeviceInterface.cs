@@ -40,7 +40,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
             for (byte i = 0; i < profile.ProgrammableSections.Count; ++i)
             {
                 ProgrammableSection section = profile.ProgrammableSections[i];
-                if (section.IsAssigned)
+                if (section.IsAssigned && commandId.ContainsKey(section.Assignment))
                 {
                     packets.Add(Zalvazo.Devices.ProfileDevice.PacketSetCommandMapping(i, commandId[section.Assignment]));
                 } else

@@ -12,6 +12,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         public static byte[] SetString(byte[] buffer, int index, string name)
         {
             UnicodeEncoding enc = new UnicodeEncoding();
+            Array.Clear(buffer, index, MaxLengthInBytes);
             if (!string.IsNullOrEmpty(name))
             {
                 if (name.Length > MaxNameLength)
