@@ -7,7 +7,7 @@ using SD = SaiNode.Schema.SD;
 namespace Zalvazo.StoredProfilesv2.Tests
 {
     /// <summary>
-    /// Jobs 3 and 4: converting a profile document and reading its id.
+    /// Converting a profile document and reading its id.
     /// </summary>
     public class Pr0fileTests
     {

@@ -8,7 +8,7 @@ using Zalvazo.ProfileControl.StoredProfiles;
 namespace Zalvazo.StoredProfilesv2.Tests
 {
     /// <summary>
-    /// Jobs 6, 7 and 9: sending packets to the device.
+    /// Sending packets to the device.
     /// </summary>
     public class ProfileDeviceTests
     {

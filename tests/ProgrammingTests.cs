@@ -9,7 +9,7 @@ using Op = Zalvazo.Devices.ProfileDevice.Operations;
 namespace Zalvazo.StoredProfilesv2.Tests
 {
     /// <summary>
-    /// Jobs 5, 8 and 10: the packets that program a stored profile.
+    /// The packets that program a stored profile.
     /// </summary>
     public class ProgrammingTests
     {

@@ -7,7 +7,7 @@ using Action = Zalvazo.ProfileControl.StoredProfiles.Action;
 namespace Zalvazo.StoredProfilesv2.Tests
 {
     /// <summary>
-    /// Jobs 1 and 2: editing a stored profile in code and completing its commands.
+    /// Editing a stored profile in code and completing its commands.
     /// </summary>
     public class StoredProfileTests
     {
