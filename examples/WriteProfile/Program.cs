@@ -25,7 +25,7 @@ namespace WriteProfile
             SD.Profile document = BuildDocument(balias, args[1]);
 
             Profile storedProfile = new Profile(2);
-            Pr0file.ConvertPr0file(document, balias,
+            ProfileConverter.ConvertProfile(document, balias,
                 (control, profile) => profile.InsertProgrammingAssignment(control.SectionId, control.CommandGuid),
                 (control, profile) =>
                 {

@@ -1,5 +1,5 @@
 // Stand-in for the SaiNode profile document library, which can't be had here:
-// the node types of the SD schema that Pr0file, ProfileParts and their callbacks read.
+// the node types of the SD schema that ProfileConverter, ProfileParts and their callbacks read.
 using System;
 
 namespace SaiNode.Schema.SD

@@ -5,7 +5,7 @@ using SD = SaiNode.Schema.SD;
 
 namespace Zalvazo.ProfileControl.StoredProfiles
 {
-    public static class Pr0file
+    public static class ProfileConverter
     {
         /// <summary>
         /// Gets the profile id.
@@ -39,7 +39,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
 
         public delegate void SetProgrammableSectionFlagCallback(SD.ControlButton control, Profile storedProfile);
 
-        public static void ConvertPr0file(SD.Profile profile, Guid balias, SetProgrammableSectionCommandCallback setProgrammableSectionCommand, SetProgrammableSectionFlagCallback setProgrammableSectionFlag, ref Profile storedProfile)
+        public static void ConvertProfile(SD.Profile profile, Guid balias, SetProgrammableSectionCommandCallback setProgrammableSectionCommand, SetProgrammableSectionFlagCallback setProgrammableSectionFlag, ref Profile storedProfile)
         {
             if (storedProfile == null)
                 throw new System.NullReferenceException("The parameter storedProfile is null.");
@@ -189,7 +189,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
 
         private static void ThrowException(string functionName, string message)
         {
-            throw new System.Exception(typeof(Pr0file).FullName + "." + functionName + ": " + message);
+            throw new System.Exception(typeof(ProfileConverter).FullName + "." + functionName + ": " + message);
         }
     }
 }

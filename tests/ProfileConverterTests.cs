@@ -9,7 +9,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
     /// <summary>
     /// Converting a profile document and reading its id.
     /// </summary>
-    public class Pr0fileTests
+    public class ProfileConverterTests
     {
         private static readonly Guid Balias = Guid.NewGuid();
         private static readonly Guid ShiftId = Guid.NewGuid();
@@ -47,7 +47,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
         private static Profile Convert(SD.Profile document, Guid balias)
         {
             Profile storedProfile = new Profile(2);
-            Pr0file.ConvertPr0file(document, balias,
+            ProfileConverter.ConvertProfile(document, balias,
                 (control, profile) => profile.InsertProgrammingAssignment(control.SectionId, control.CommandGuid),
                 (control, profile) => profile.SetProgrammableSectionFlag(control.SectionId, control.IsLatched ? ProgrammableSection.Flags.Latched : ProgrammableSection.Flags.None),
                 ref storedProfile);
@@ -55,7 +55,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
         }
 
         [Fact]
-        public void ConvertPr0fileBuildsTheStoredProfile()
+        public void ConvertProfileBuildsTheStoredProfile()
         {
             Profile profile = Convert(Document(SD.Event.EnumDeviceType.Consumer), Balias);
 
@@ -81,10 +81,10 @@ namespace Zalvazo.StoredProfilesv2.Tests
         }
 
         [Fact]
-        public void ConvertPr0fileRejectsBrokenDocuments()
+        public void ConvertProfileRejectsBrokenDocuments()
         {
             Profile storedProfile = null;
-            Assert.Throws<NullReferenceException>(() => Pr0file.ConvertPr0file(Document(SD.Event.EnumDeviceType.Consumer), Balias, null, null, ref storedProfile));
+            Assert.Throws<NullReferenceException>(() => ProfileConverter.ConvertProfile(Document(SD.Event.EnumDeviceType.Consumer), Balias, null, null, ref storedProfile));
             Assert.Throws<NullReferenceException>(() => Convert(null, Balias));
             Assert.Throws<NullReferenceException>(() => Convert(Document(SD.Event.EnumDeviceType.Consumer), Guid.NewGuid()));
             Assert.Throws<NullReferenceException>(() => Convert(Node(new SD.Profile(), new SD.Controller { Guid = Balias }), Balias));
@@ -100,11 +100,11 @@ namespace Zalvazo.StoredProfilesv2.Tests
         public void GetProfileIdReadsTheFirstShift()
         {
             SD.Profile document = Document(SD.Event.EnumDeviceType.Consumer);
-            Assert.Equal(ShiftId, Pr0file.GetProfileId(document, Balias));
-            Assert.Equal(ShiftId, Pr0file.GetProfileId(ProfileParts.FindController(document, Balias)));
+            Assert.Equal(ShiftId, ProfileConverter.GetProfileId(document, Balias));
+            Assert.Equal(ShiftId, ProfileConverter.GetProfileId(ProfileParts.FindController(document, Balias)));
 
-            Assert.Throws<NullReferenceException>(() => Pr0file.GetProfileId(document, Guid.NewGuid()));
-            Assert.Throws<NullReferenceException>(() => Pr0file.GetProfileId(Node(new SD.Controller(), new SD.ShiftList())));
+            Assert.Throws<NullReferenceException>(() => ProfileConverter.GetProfileId(document, Guid.NewGuid()));
+            Assert.Throws<NullReferenceException>(() => ProfileConverter.GetProfileId(Node(new SD.Controller(), new SD.ShiftList())));
         }
     }
 }
