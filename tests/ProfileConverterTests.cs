@@ -11,7 +11,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
     /// </summary>
     public class ProfileConverterTests
     {
-        private static readonly Guid Balias = Guid.NewGuid();
+        private static readonly Guid ControllerGuid = Guid.NewGuid();
         private static readonly Guid ShiftId = Guid.NewGuid();
         private static readonly Guid CommandId = Guid.NewGuid();
 
@@ -33,7 +33,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
         private static SD.Profile Document(SD.Event.EnumDeviceType upDevice)
         {
             return Node(new SD.Profile { Name = "Game" },
-                Node(new SD.Controller { Guid = Balias },
+                Node(new SD.Controller { Guid = ControllerGuid },
                     Node(new SD.ShiftList(), Node(new SD.Shift { Guid = ShiftId },
                         Node(new SD.AssignmentList(), new SD.ControlProgrammable { SectionId = 1, CommandGuid = CommandId }))),
                     Node(new SD.ControlList(), new SD.ControlButton { SectionId = 0, IsLatched = true }, new SD.ControlButton { SectionId = 1 })),
@@ -44,10 +44,10 @@ namespace Zalvazo.StoredProfilesv2.Tests
                         Block(SD.ActionBlock.EnumBlockType.Up, SD.ActionBlock.EnumPlaybackType.Once, upDevice))));
         }
 
-        private static Profile Convert(SD.Profile document, Guid balias)
+        private static Profile Convert(SD.Profile document, Guid controllerGuid)
         {
             Profile storedProfile = new Profile(2);
-            ProfileConverter.ConvertProfile(document, balias,
+            ProfileConverter.ConvertProfile(document, controllerGuid,
                 (control, profile) => profile.InsertProgrammingAssignment(control.SectionId, control.CommandGuid),
                 (control, profile) => profile.SetProgrammableSectionFlag(control.SectionId, control.IsLatched ? ProgrammableSection.Flags.Latched : ProgrammableSection.Flags.None),
                 ref storedProfile);
@@ -57,7 +57,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
         [Fact]
         public void ConvertProfileBuildsTheStoredProfile()
         {
-            Profile profile = Convert(Document(SD.Event.EnumDeviceType.Consumer), Balias);
+            Profile profile = Convert(Document(SD.Event.EnumDeviceType.Consumer), ControllerGuid);
 
             Assert.Equal("Game", profile.Name);
             Assert.Equal(ShiftId, profile.Id);
@@ -84,15 +84,15 @@ namespace Zalvazo.StoredProfilesv2.Tests
         public void ConvertProfileRejectsBrokenDocuments()
         {
             Profile storedProfile = null;
-            Assert.Throws<NullReferenceException>(() => ProfileConverter.ConvertProfile(Document(SD.Event.EnumDeviceType.Consumer), Balias, null, null, ref storedProfile));
-            Assert.Throws<NullReferenceException>(() => Convert(null, Balias));
+            Assert.Throws<NullReferenceException>(() => ProfileConverter.ConvertProfile(Document(SD.Event.EnumDeviceType.Consumer), ControllerGuid, null, null, ref storedProfile));
+            Assert.Throws<NullReferenceException>(() => Convert(null, ControllerGuid));
             Assert.Throws<NullReferenceException>(() => Convert(Document(SD.Event.EnumDeviceType.Consumer), Guid.NewGuid()));
-            Assert.Throws<NullReferenceException>(() => Convert(Node(new SD.Profile(), new SD.Controller { Guid = Balias }), Balias));
-            Assert.Throws<NullReferenceException>(() => Convert(Node(new SD.Profile(), Node(new SD.Controller { Guid = Balias }, new SD.ShiftList())), Balias));
-            Assert.Throws<NullReferenceException>(() => Convert(Node(new SD.Profile(), Node(new SD.Controller { Guid = Balias },
-                Node(new SD.ShiftList(), new SD.Shift()))), Balias));
+            Assert.Throws<NullReferenceException>(() => Convert(Node(new SD.Profile(), new SD.Controller { Guid = ControllerGuid }), ControllerGuid));
+            Assert.Throws<NullReferenceException>(() => Convert(Node(new SD.Profile(), Node(new SD.Controller { Guid = ControllerGuid }, new SD.ShiftList())), ControllerGuid));
+            Assert.Throws<NullReferenceException>(() => Convert(Node(new SD.Profile(), Node(new SD.Controller { Guid = ControllerGuid },
+                Node(new SD.ShiftList(), new SD.Shift()))), ControllerGuid));
 
-            Exception error = Assert.Throws<Exception>(() => Convert(Document(SD.Event.EnumDeviceType.DevInvalid), Balias));
+            Exception error = Assert.Throws<Exception>(() => Convert(Document(SD.Event.EnumDeviceType.DevInvalid), ControllerGuid));
             Assert.Contains("DevInvalid", error.Message);
         }
 
@@ -100,8 +100,8 @@ namespace Zalvazo.StoredProfilesv2.Tests
         public void GetProfileIdReadsTheFirstShift()
         {
             SD.Profile document = Document(SD.Event.EnumDeviceType.Consumer);
-            Assert.Equal(ShiftId, ProfileConverter.GetProfileId(document, Balias));
-            Assert.Equal(ShiftId, ProfileConverter.GetProfileId(ProfileParts.FindController(document, Balias)));
+            Assert.Equal(ShiftId, ProfileConverter.GetProfileId(document, ControllerGuid));
+            Assert.Equal(ShiftId, ProfileConverter.GetProfileId(ProfileParts.FindController(document, ControllerGuid)));
 
             Assert.Throws<NullReferenceException>(() => ProfileConverter.GetProfileId(document, Guid.NewGuid()));
             Assert.Throws<NullReferenceException>(() => ProfileConverter.GetProfileId(Node(new SD.Controller(), new SD.ShiftList())));

@@ -21,11 +21,11 @@ namespace WriteProfile
                 return 2;
             }
 
-            Guid balias = Guid.NewGuid();
-            SD.Profile document = BuildDocument(balias, args[1]);
+            Guid controllerGuid = Guid.NewGuid();
+            SD.Profile document = BuildDocument(controllerGuid, args[1]);
 
             Profile storedProfile = new Profile(2);
-            ProfileConverter.ConvertProfile(document, balias,
+            ProfileConverter.ConvertProfile(document, controllerGuid,
                 (control, profile) => profile.InsertProgrammingAssignment(control.SectionId, control.CommandGuid),
                 (control, profile) =>
                 {
@@ -69,10 +69,10 @@ namespace WriteProfile
         /// <summary>
         /// One controller with a shift of two programmable controls, two buttons (one latched) and two commands.
         /// </summary>
-        private static SD.Profile BuildDocument(Guid balias, string name)
+        private static SD.Profile BuildDocument(Guid controllerGuid, string name)
         {
             SD.Profile profile = new SD.Profile { Name = name };
-            SD.Controller controller = new SD.Controller { Guid = balias };
+            SD.Controller controller = new SD.Controller { Guid = controllerGuid };
             SD.ShiftList shiftList = new SD.ShiftList();
             SD.Shift shift = new SD.Shift { Guid = Guid.NewGuid() };
             SD.AssignmentList assignments = new SD.AssignmentList();

@@ -10,9 +10,9 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         /// <summary>
         /// Gets the profile id.
         /// </summary>
-        public static Guid GetProfileId(SD.Profile profile, Guid balias)
+        public static Guid GetProfileId(SD.Profile profile, Guid controllerGuid)
         {
-            SD.Controller controller = ProfileParts.FindController(profile, balias);
+            SD.Controller controller = ProfileParts.FindController(profile, controllerGuid);
             if (controller == null)
                 throw new System.NullReferenceException("Unable to find the controller in the profile.");
 
@@ -39,14 +39,14 @@ namespace Zalvazo.ProfileControl.StoredProfiles
 
         public delegate void SetProgrammableSectionFlagCallback(SD.ControlButton control, Profile storedProfile);
 
-        public static void ConvertProfile(SD.Profile profile, Guid balias, SetProgrammableSectionCommandCallback setProgrammableSectionCommand, SetProgrammableSectionFlagCallback setProgrammableSectionFlag, ref Profile storedProfile)
+        public static void ConvertProfile(SD.Profile profile, Guid controllerGuid, SetProgrammableSectionCommandCallback setProgrammableSectionCommand, SetProgrammableSectionFlagCallback setProgrammableSectionFlag, ref Profile storedProfile)
         {
             if (storedProfile == null)
                 throw new System.NullReferenceException("The parameter storedProfile is null.");
             if (profile == null)
                 throw new System.NullReferenceException("The parameter profile is null.");
 
-            SD.Controller controller = ProfileParts.FindController(profile, balias);
+            SD.Controller controller = ProfileParts.FindController(profile, controllerGuid);
             if (controller == null)
                 throw new System.NullReferenceException("Unable to find the controller in the profile.");
 

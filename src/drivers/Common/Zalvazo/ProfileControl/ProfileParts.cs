@@ -9,14 +9,14 @@ namespace Zalvazo.ProfileControl.StoredProfiles
     public static class ProfileParts
     {
         /// <summary>
-        /// Returns the profile's controller whose Guid is balias, else null.
+        /// Returns the profile's controller whose Guid is controllerGuid, else null.
         /// </summary>
-        public static SD.Controller FindController(SD.Profile profile, Guid balias)
+        public static SD.Controller FindController(SD.Profile profile, Guid controllerGuid)
         {
             foreach (SaiNode.Base child in profile)
             {
                 SD.Controller controller = child as SD.Controller;
-                if (controller != null && controller.Guid == balias)
+                if (controller != null && controller.Guid == controllerGuid)
                     return controller;
             }
             return null;
