@@ -29,7 +29,7 @@ namespace Zalvazo.StoredProfilesv2.Tests
             device.Progress += (sender, e) =>
             {
                 events.Add(e);
-                if (e.IsErrorNotification || e.CurrentOpertation == e.OperaionCount)
+                if (e.IsErrorNotification || e.CurrentOperation == e.OperationCount)
                     done.Set();
             };
             device.WriteAsync(packets);
@@ -61,8 +61,8 @@ namespace Zalvazo.StoredProfilesv2.Tests
             for (int i = 0; i < events.Count; ++i)
             {
                 Assert.False(events[i].IsErrorNotification);
-                Assert.Equal(3, events[i].OperaionCount);
-                Assert.Equal(i + 1, events[i].CurrentOpertation);
+                Assert.Equal(3, events[i].OperationCount);
+                Assert.Equal(i + 1, events[i].CurrentOperation);
             }
             Assert.Equal(1f, events[2].PercentageComplete);
             Assert.Equal(Packets, device.Reports);

@@ -57,8 +57,8 @@ namespace WriteProfile
                     done.Set();
                     return;
                 }
-                Console.WriteLine("{0}/{1} {2:P0}", e.CurrentOpertation, e.OperaionCount, e.PercentageComplete);
-                if (e.CurrentOpertation == e.OperaionCount)
+                Console.WriteLine("{0}/{1} {2:P0}", e.CurrentOperation, e.OperationCount, e.PercentageComplete);
+                if (e.CurrentOperation == e.OperationCount)
                     done.Set();
             };
             device.WriteAsync(packets.ToArray());

@@ -37,10 +37,10 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         /// <summary>
         /// Builds the return packet signature.
         /// </summary>
-        internal static byte[] BuildReceiveSignature(byte[] sendPacket, int sigantureSize)
+        internal static byte[] BuildReceiveSignature(byte[] sendPacket, int signatureSize)
         {
-            byte[] signature = new byte[sigantureSize];
-            System.Array.Copy(sendPacket, signature, sigantureSize);
+            byte[] signature = new byte[signatureSize];
+            System.Array.Copy(sendPacket, signature, signatureSize);
             signature[0] = GetHeader;
             return signature;
         }

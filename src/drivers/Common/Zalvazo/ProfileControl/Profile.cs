@@ -16,7 +16,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         public Profile(int programmableSectionCount)
         {
             m_programmableSections = new ProgrammableSection[programmableSectionCount];
-            m_readOnlyprogrammableSections = new ReadOnlyCollection<ProgrammableSection>(m_programmableSections);
+            m_readOnlyProgrammableSections = new ReadOnlyCollection<ProgrammableSection>(m_programmableSections);
             m_readOnlyCommands = new ReadOnlyCollection<Command>(m_commands);
             for (int i = 0; i < m_programmableSections.Length; ++i)
             {
@@ -36,7 +36,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         {
             get
             {
-                return m_readOnlyprogrammableSections;
+                return m_readOnlyProgrammableSections;
             }
         }
 
@@ -101,7 +101,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
 
         private ReadOnlyCollection<Command> m_readOnlyCommands;
 
-        private ReadOnlyCollection<ProgrammableSection> m_readOnlyprogrammableSections;
+        private ReadOnlyCollection<ProgrammableSection> m_readOnlyProgrammableSections;
 
         public bool InsertProgrammingAssignment(byte sectionId, Guid command)
         {

@@ -10,12 +10,12 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         /// <summary>
         /// Total number of operations
         /// </summary>
-        public int OperaionCount { get; private set; }
+        public int OperationCount { get; private set; }
 
         /// <summary>
         /// Current operation of total number of operations
         /// </summary>
-        public int CurrentOpertation { get; private set; }
+        public int CurrentOperation { get; private set; }
 
         /// <summary>
         /// The percent complete
@@ -36,8 +36,8 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         /// </summary>
         public ProfileTransferEventArgs(int count, int current)
         {
-            this.OperaionCount = count;
-            this.CurrentOpertation = current;
+            this.OperationCount = count;
+            this.CurrentOperation = current;
             this.PercentageComplete = (float)current / (float)count;
             this.Error = ErrorCodes.None;
         }
