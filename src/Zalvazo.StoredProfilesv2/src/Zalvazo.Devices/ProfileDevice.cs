@@ -227,7 +227,7 @@ namespace Zalvazo.Devices
         /// <summary>
         /// The response packet byte used to indicate the device acknowledged the previous packet.
         /// </summary>
-        const byte RESPONSE_BYTE = (byte)0xFF;
+        const byte RESPONSE_BYTE = 0xFF;
 
         /// <summary>
         /// Initializes a new instance of the GmpDevice object, which must be 
@@ -275,7 +275,7 @@ namespace Zalvazo.Devices
             
             buffer[index++] = (byte)Operations.LockProfile;
             buffer[index++] = profileSlot;
-            buffer[index++] = (byte)(writeable == true ? 0 : 1);
+            buffer[index++] = (byte)(writeable ? 0 : 1);
 
             return buffer;
         }

@@ -145,7 +145,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
                 if (action.Page == 0x01)
                     continue;
                 UInt32 id = MakeActionId(action);
-                if (action.Value == (byte)1)
+                if (action.Value == 1)
                 {
                     if (!dict.ContainsKey(id))
                     {
@@ -153,7 +153,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
                         continue;
                     }
                 }
-                else if (action.Value == (byte)0)
+                else if (action.Value == 0)
                 {
                     if (dict.ContainsKey(id))
                     {
@@ -166,7 +166,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
 
         private static UInt32 MakeActionId(Action action)
         {
-            return (uint)(0 + ((action.Page << 24) + (action.Usage << 8) + (byte)action.EndPoint));
+            return (uint)((action.Page << 24) + (action.Usage << 8) + (byte)action.EndPoint);
         }
 
         private UInt64 RecalculateHash()

@@ -67,8 +67,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
                 if (m_commands == null)
                     return 0;
                 m_hash = 0;
-                Guid uuid = this.Id;
-                foreach (byte i in uuid.ToByteArray())
+                foreach (byte i in this.Id.ToByteArray())
                 {
                     m_hash += i;
                 }
@@ -105,8 +104,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
 
         public bool InsertProgrammingAssignment(byte sectionId, Guid command)
         {
-            bool success = false;
-            success = IsCommandPresent(command);
+            bool success = IsCommandPresent(command);
             if (success)
                 m_programmableSections[sectionId].Assignment = command;
             return success;

@@ -110,8 +110,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
                 {
                     if (child is SD.ActionBlock)
                     {
-                        SD.ActionBlock actionBlock = child as SD.ActionBlock;
-                        newCommand.SetActionBlock(ConvertActionBlock(actionBlock));
+                        newCommand.SetActionBlock(ConvertActionBlock(child as SD.ActionBlock));
                     }
                 }
             }
@@ -127,7 +126,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
             ActionBlock newBlock;
 
             ActionBlock.Type id = ActionBlock.Type.Enter;
-            ActionBlock.Flags flags = (((SD.ActionBlock) actionBlock).PlaybackType == SD.ActionBlock.EnumPlaybackType.Toggle) ? ActionBlock.Flags.IsClosed : ActionBlock.Flags.IsOpen;
+            ActionBlock.Flags flags = (actionBlock.PlaybackType == SD.ActionBlock.EnumPlaybackType.Toggle) ? ActionBlock.Flags.IsClosed : ActionBlock.Flags.IsOpen;
             switch (actionBlock.BlockType)
             {
                 case SD.ActionBlock.EnumBlockType.Down:
