@@ -230,7 +230,7 @@ namespace Zalvazo.Devices
         const byte RESPONSE_BYTE = 0xFF;
 
         /// <summary>
-        /// Initializes a new instance of the GmpDevice object, which must be 
+        /// Initializes a new instance of the ProfileDevice object, which must be 
         /// passed a device link by an object that is derived from the ZalvazoDevice 
         /// class (e.g. DeviceFinder)
         /// </summary>
@@ -405,8 +405,8 @@ namespace Zalvazo.Devices
 
         /// <summary>
         /// Sends the specified array of buffers to the device in the background.  
-        /// SeProfileTransfer events are thrown after each operation and one when the
-        /// transfer is complete.  SeProfileTransferArgs has member to indicate status.
+        /// Progress events are thrown after each operation and one when the
+        /// transfer is complete.  ProfileTransferEventArgs has member to indicate status.
         /// </summary>
         /// <param name="packets">Packets to send to the device.</param>
         public void WriteAsync( byte[][] packets )
@@ -695,7 +695,7 @@ namespace Zalvazo.Devices
         /// packet.</param>
         /// <param name="startIndex">Outputs the index in the packet's buffer where the 
         /// provided payload's index 0 is offset to.</param>
-        /// <returns>Empty byte array of size (GmpDevice.Header.Length + payloadLength)</returns>
+        /// <returns>Empty byte array of size (ProfileDevice.Header.Length + payloadSize)</returns>
         static byte[] BuildEmptyPacket( int payloadSize, out int startIndex )
         {
             byte[] buffer = new byte[Header.Length + payloadSize];
