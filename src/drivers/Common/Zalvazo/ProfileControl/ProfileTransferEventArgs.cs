@@ -38,7 +38,7 @@ namespace Zalvazo.ProfileControl.StoredProfiles
         {
             this.OperationCount = count;
             this.CurrentOperation = current;
-            this.PercentageComplete = (float)current / (float)count;
+            this.PercentageComplete = (float)current / count;
             this.Error = ErrorCodes.None;
         }
 
